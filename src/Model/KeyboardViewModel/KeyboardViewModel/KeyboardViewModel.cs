@@ -526,14 +526,14 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
         {
             HideHypershiftFirstLoadCommandExecute(null);
 
-            bool isHypershifModified = (bool)obj;
+            bool isHyperShiftModified = (bool)obj;
             if (CustomizeControlDataContext.CheckForAssignmentChanges(false))
             {
-                IsHyperShift = isHypershifModified;
+                IsHyperShift = isHyperShiftModified;
                 IsHyperShiftChanged();
             }
             else
-                IsHyperShift = !isHypershifModified;
+                IsHyperShift = !isHyperShiftModified;
         }
 
         private void LoadButtonGroupList()
@@ -547,7 +547,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
                 GroupList = new ObservableCollection<GroupModel>(items);
             }
 
-            UpdateHiddentButtons();
+            UpdateHiddenButtons();
         }
 
         private void IsHyperShiftChanged()
@@ -566,7 +566,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
             TopViewModelDataContext.AssignButtons(GroupList);
         }
-        private void UpdateHiddentButtons()
+        private void UpdateHiddenButtons()
         {
             var updatedGroupList = GroupList.ToList();
             foreach (var groupModel in GroupList)
@@ -719,15 +719,15 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
         private void ProfileVM_SelectedProfileResetEvent(NewDeviceProfile selectedProfile, bool isProfileReset)
         {
-            SetProfileOnRedetOrDelete(selectedProfile, isProfileReset);
+            SetProfileOnResetOrDelete(selectedProfile, isProfileReset);
         }
 
         private void ProfileVM_SelectedProfileChangedEvent(NewDeviceProfile selectedProfile, bool isProfileDeleted)
         {
-            SetProfileOnRedetOrDelete(selectedProfile, isProfileDeleted);
+            SetProfileOnResetOrDelete(selectedProfile, isProfileDeleted);
         }
 
-        private void SetProfileOnRedetOrDelete(NewDeviceProfile selectedProfile, bool isActionSuccess)
+        private void SetProfileOnResetOrDelete(NewDeviceProfile selectedProfile, bool isActionSuccess)
         {
             if (selectedProfile == null)
                 return;

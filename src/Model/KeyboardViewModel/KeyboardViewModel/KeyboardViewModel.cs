@@ -480,8 +480,6 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
         private void LoadCustomizeControl(bool reloadMapping = false)
         {
             IUtility utility = new Utility();
-            OnBoardMemClient onboardClient = new OnBoardMemClient();
-            AccountsClient accountClient = AccountsClient.Instance();
             IMacroClient macroClient = new MacroClient();
             IMappingClient mappingClient = new MappingClient();
             IDefaultMappingClient defaultMappingClient = new DefaultMappingClient();
@@ -493,8 +491,6 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
             IDeviceHelper deviceInstanceHelper = new DeviceInstanceHelper();
             IProductNameHelper productNameHelper = new ProductNameHelperInstance();
             IKeyAssignmentHelper keyAssignmentHelper = new KeyAssignmentHelper();
-            GamingModeControllerClient gamingModeControllerClient = new GamingModeControllerClient();
-            FunctionSwitchClient functionSwitchClient = new FunctionSwitchClient();
 
             if (groupList.Count == 0 | reloadMapping)
             {
@@ -538,9 +534,9 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
         private void LoadButtonGroupList()
         {
-            LayoutEnum layoutValue = (LayoutEnum)Enum.Parse(typeof(LayoutEnum), layout.ToString());
+            LayoutEnum layoutValue = (LayoutEnum)layout;
             string fullPath = Path.Combine(Path.GetFullPath(Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\..\")).TrimEnd('\\'), string.Format(@"ButtonAssignmentList_{0}.txt", layoutValue));
-            using (StreamReader r = new StreamReader(@fullPath))
+            using (StreamReader r = new StreamReader(fullPath))
             {
                 string json = r.ReadToEnd();
                 List<GroupModel> items = JsonConvert.DeserializeObject<List<GroupModel>>(json);
@@ -657,7 +653,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
             }
             else
             {
-                ((BrightnessVM)BrightnessVM).OnLoad();
+                BrightnessVM.OnLoad();
             }
 
             if (SwitchOffLightingVM == null)

@@ -734,7 +734,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
                     return;
             }
 
-            if (SelectedTabIndex == 0 && !isLoading) //Customize
+            if (SelectedTabIndex == (int)ModuleShell.LeftMainTab.Customize && !isLoading)
             {
                 if (!isActionSuccess)
                 {

@@ -492,7 +492,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
             IProductNameHelper productNameHelper = new ProductNameHelperInstance();
             IKeyAssignmentHelper keyAssignmentHelper = new KeyAssignmentHelper();
 
-            if (groupList.Count == 0 | reloadMapping)
+            if (groupList.Count == 0 || reloadMapping)
             {
                 LoadButtonGroupList();
             }
@@ -728,7 +728,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
             if (selectedProfile == null)
                 return;
 
-            if (selectedProfile != null && selectedProfile.DeviceProfile != null)
+            if (selectedProfile.DeviceProfile != null)
             {
                 if (string.IsNullOrEmpty(selectedProfile.DeviceProfile.Name))
                     return;
